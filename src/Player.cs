@@ -369,17 +369,22 @@ namespace TerrariForm
         }
 
 		/// <summary>
-		/// Writes every field that GetVersionOld reads at version 36 and above, including
-		/// difficulty, gender, all 11 armor slots and prefixes.
+		/// Writes exactly the fields that GetVersionOld reads at this GameVersion: difficulty,
+		/// gender, armor slots 8 to 10, prefixes, inventory slots 44 to 47, bank slots 20 to 39,
+		/// buffs and the hotbar flag only from the versions that have them.
 		/// </summary>
 		private void SaveVersionOld(BinaryWriter writer)
 		{
 			// Header Info
 			writer.Write(GameVersion);
 			writer.Write(CharName);
-			writer.Write(Difficulty);
+			if (GameVersion >= 17)
+				writer.Write(Difficulty);
+			else if (GameVersion >= 10)
+				writer.Write(Difficulty == 2);
 			writer.Write(CharHairType);
-			writer.Write(Gender);
+			if (GameVersion > 17)
+				writer.Write(Gender);
 			
 			// Stats
 			writer.Write(CurrentLife);
@@ -396,7 +401,7 @@ namespace TerrariForm
 			}
 			
 			// Armor
-			for(int i = 0; i < Armor.Length; i ++)
+			for(int i = 0; i < (GameVersion >= 6 ? Armor.Length : 8); i ++)
 			{
 				// BinaryWriter cannot write a null string, so empty slots become items named ""
 				// before writing.
@@ -406,11 +411,12 @@ namespace TerrariForm
 					Armor[i].Name = "";
 				}
 				writer.Write(Armor[i].Name);
-				writer.Write(Armor[i].Prefix);
+				if (GameVersion >= 36)
+					writer.Write(Armor[i].Prefix);
 			}
 			
 			// Inventory
-			for(int i = 0; i < Inventory.Length; i ++)
+			for(int i = 0; i < (GameVersion >= 15 ? Inventory.Length : 44); i ++)
 			{
 				if (Inventory[i] == null)
 				{
@@ -419,11 +425,12 @@ namespace TerrariForm
 				}
 				writer.Write(Inventory[i].Name);
 				writer.Write(Inventory[i].StackSize);
-				writer.Write(Inventory[i].Prefix);
+				if (GameVersion >= 36)
+					writer.Write(Inventory[i].Prefix);
 			}
 			
 			// Bank
-			for(int i = 0; i < 40; i ++)
+			for(int i = 0; i < (GameVersion >= 20 ? 40 : 20); i ++)
 			{
 				if (Bank[i] == null)
 				{
@@ -433,11 +440,12 @@ namespace TerrariForm
 				
 				writer.Write(Bank[i].Name);
 				writer.Write(Bank[i].StackSize);
-				writer.Write(Bank[i].Prefix);
+				if (GameVersion >= 36)
+					writer.Write(Bank[i].Prefix);
 			}
 			
 			// Buffs
-			for(int i = 0; i < 10; i ++)
+			for(int i = 0; i < 10 && GameVersion >= 11; i ++)
 			{
 				writer.Write(Buffs[i].BuffType);
 				writer.Write(Buffs[i].BuffTime);
@@ -453,7 +461,8 @@ namespace TerrariForm
                 writer.Write(spN[i]);
             }
 
-            writer.Write(HotbarLocked);
+            if (GameVersion >= 16)
+                writer.Write(HotbarLocked);
 		}
 
         private void SaveVersion39(BinaryWriter writer)

@@ -30,7 +30,7 @@ namespace TerrariForm
                     // newer than this assembly qualify.
                     bool ret = Version.TryParse(i.Title.Text, out entryVersion);
                     return ret && entryVersion > currentVersion &&
-                        i.Categories.Any(c => (UpdateFilter)Enum.Parse(typeof(UpdateFilter), c.Name, true) != 0);
+                        i.Categories.Any(c => ((int)filter & (int)Enum.Parse(typeof(ReleaseStatus), c.Name, true)) != 0);
                 })
                 .OrderByDescending(i => i.LastUpdatedTime)
                 .FirstOrDefault();
