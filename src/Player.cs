@@ -75,10 +75,10 @@ namespace TerrariForm
                 filepath = path;
 
             bool brokeOnLoad;
+            string outputPath = FilePath + ".dat";
 
             try
             {
-                string outputPath = FilePath + ".dat";
                 brokeOnLoad = DecryptFile(filepath, outputPath);
 
                 if (!brokeOnLoad)
@@ -109,6 +109,9 @@ namespace TerrariForm
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
+                // A file that decrypts but cannot be read leaves its decrypted copy behind.
+                if (File.Exists(outputPath))
+                    File.Delete(outputPath);
                 brokeOnLoad = true;
             }
 

@@ -20,6 +20,7 @@ namespace TerrariForm
                 formatter.ReadFrom(reader);
             }
             catch { return "No Updates Available"; }
+            finally { reader.Close(); }
             // Among the entries that qualify, the most recently updated one wins, not the highest
             // version.
             var latestRelease = formatter.Feed.Items
@@ -34,10 +35,10 @@ namespace TerrariForm
                 })
                 .OrderByDescending(i => i.LastUpdatedTime)
                 .FirstOrDefault();
-            if (latestRelease != null)
+            // An entry may carry several links, the release's own first, or none to offer.
+            if (latestRelease != null && latestRelease.Links.Count > 0)
             {
-                // Single requires the entry to carry exactly one link.
-                return latestRelease.Links.Single().Uri.ToString();
+                return latestRelease.Links[0].Uri.ToString();
             }
             return "No Updates Available";
 

@@ -124,15 +124,14 @@ namespace TerrariForm
 
             Assert.Equal(link + Environment.NewLine, Run("--update", feed, channel));
 
-            // CheckForUpdates leaves its reader open, so the unreadable feed is another file.
-            File.WriteAllText(feed + ".txt", "no feed");
-            Assert.Equal("No Updates Available" + Environment.NewLine, Run("--update", feed + ".txt", channel));
+            File.WriteAllText(feed, "no feed");
+            Assert.Equal("No Updates Available" + Environment.NewLine, Run("--update", feed, channel));
         }
 
         static string Entry(string version, string channel, string updated)
         {
             return "<entry><title>" + version + "</title><id>" + version + "</id><updated>" + updated + "T00:00:00Z</updated><category term=\""
-                + channel + "\"/><link href=\"https://example.org/" + version.Substring(0, 3) + "\"/></entry>";
+                + channel + "\"/><link href=\"https://example.org/" + version.Substring(0, 3) + "\"/><link rel=\"enclosure\" href=\"https://example.org/" + version + ".zip\"/></entry>";
         }
     }
 }
