@@ -169,12 +169,11 @@ namespace TerrariForm
             MaxMana = reader.ReadInt32();
 
             // The 7 colours are stored as interleaved red, green, blue triples, 21 bytes in all.
-            var array = Red;
-            for (int temp = 0; temp < array.Length; temp++)
+            for (int i = 0; i < Red.Length; i++)
             {
-                array[temp] = reader.ReadByte();
-                Green[temp] = reader.ReadByte();
-                Blue[temp] = reader.ReadByte();
+                Red[i] = reader.ReadByte();
+                Green[i] = reader.ReadByte();
+                Blue[i] = reader.ReadByte();
             }
 
             for (int i = 0; i < 11; i++)
@@ -263,12 +262,12 @@ namespace TerrariForm
             // An X of -1 ends the list early; the remaining slots keep their earlier values.
             for (int i = 0; i < 200; i++)
             {
-                int blank = reader.ReadInt32();
+                int spawnX = reader.ReadInt32();
 
-                if (blank == -1)
+                if (spawnX == -1)
                     break;
 
-                spX[i] = blank;
+                spX[i] = spawnX;
                 spY[i] = reader.ReadInt32();
                 spI[i] = reader.ReadInt32();
                 spN[i] = reader.ReadString();
@@ -290,12 +289,11 @@ namespace TerrariForm
 			CurrentMana = reader.ReadInt32();
 			MaxMana = reader.ReadInt32();		
 			
-			var array = Red;
-		    for (int temp = 0; temp < array.Length; temp ++)
+		    for (int i = 0; i < Red.Length; i ++)
 			{
-				array[temp] = reader.ReadByte();
-				this.Green[temp] = reader.ReadByte();
-				this.Blue[temp] = reader.ReadByte();
+				Red[i] = reader.ReadByte();
+				Green[i] = reader.ReadByte();
+				Blue[i] = reader.ReadByte();
 			}
 			
 			for (int i = 0; i < 11; i ++)
@@ -322,12 +320,12 @@ namespace TerrariForm
 		
 			for(int i = 0; i < 200; i ++)
 			{
-				int blank = reader.ReadInt32();
+				int spawnX = reader.ReadInt32();
 
-                if (blank == -1)
+                if (spawnX == -1)
                     break;
 
-                spX[i] = blank;
+                spX[i] = spawnX;
                 spY[i] = reader.ReadInt32();
                 spI[i] = reader.ReadInt32();
                 spN[i] = reader.ReadString();
@@ -395,12 +393,11 @@ namespace TerrariForm
 			writer.Write(CurrentMana);
 			writer.Write(MaxMana);
 
-            var array = Red;
-		    for (int temp = 0; temp < array.Length; temp ++)
+		    for (int i = 0; i < Red.Length; i ++)
 			{
-				writer.Write(array[temp]);
-				writer.Write(Green[temp]);
-				writer.Write(Blue[temp]);
+				writer.Write(Red[i]);
+				writer.Write(Green[i]);
+				writer.Write(Blue[i]);
 			}
 			
 			// Armor
@@ -483,12 +480,11 @@ namespace TerrariForm
             writer.Write(CurrentMana);
             writer.Write(MaxMana);
 
-            var array = Red;
-            for (int temp = 0; temp < array.Length; temp++)
+            for (int i = 0; i < Red.Length; i++)
             {
-                writer.Write(array[temp]);
-                writer.Write(Green[temp]);
-                writer.Write(Blue[temp]);
+                writer.Write(Red[i]);
+                writer.Write(Green[i]);
+                writer.Write(Blue[i]);
             }
 
             // Armor
@@ -594,8 +590,7 @@ namespace TerrariForm
             UnicodeEncoding UE = new UnicodeEncoding();
             byte[] key = UE.GetBytes(defaultPassword);
 
-            string cryptFile = outputFile;
-            FileStream fsCrypt = new FileStream(cryptFile, FileMode.Create);
+            FileStream fsCrypt = new FileStream(outputFile, FileMode.Create);
 
             RijndaelManaged RMCrypto = new RijndaelManaged();
 
