@@ -29,8 +29,7 @@ namespace TerrariForm
                     Version entryVersion;
                     // Entries whose title is not a version string are skipped, and only versions
                     // newer than this assembly qualify.
-                    bool ret = Version.TryParse(i.Title.Text, out entryVersion);
-                    return ret && entryVersion > currentVersion &&
+                    return Version.TryParse(i.Title.Text, out entryVersion) && entryVersion > currentVersion &&
                         i.Categories.Any(c => ((int)filter & (int)Enum.Parse(typeof(ReleaseStatus), c.Name, true)) != 0);
                 })
                 .OrderByDescending(i => i.LastUpdatedTime)
