@@ -10,7 +10,7 @@ namespace TerrariForm
     /// <summary>
     /// The fixtures are written by Fixtures/make_fixtures.py, apart from Player's own writer.
     /// </summary>
-    public class JobTests
+    public class ProgramTests
     {
         static string Copy(string fixture)
         {
